@@ -68,6 +68,7 @@ namespace Nova.Resource
 
             LoadCacheIndex();
             LoadStreamAssetIndex();
+            downloader.Download(confIdxFile, OnDownloadIndexFinish);
 
             Status = ResLoaderStatus.ST_PREPARE;
 

@@ -4,7 +4,7 @@ namespace Nova.Resource
 {
     public class ResMetMap
     {
-        private Dictionary<string, string[]> metMap = new Dictionary<string, string[]>();
+        protected Dictionary<string, string[]> metMap = new Dictionary<string, string[]>();
 
         public void Start()
         {

@@ -185,10 +185,10 @@ namespace Nova.Resource
         {
             this.loader.Clear();
             this.loader.LoadCacheIndex();
-            this.loader.LoadRes(this.bundle_map_file, new ResLoadCallback(this.OnLoadBundleMap));
-            this.loader.LoadRes(this.asset_map_file, new ResLoadCallback(this.OnLoadAssetMap));
-            this.loader.LoadRes(this.bundle_met_file, new ResLoadCallback(this.OnLoadBundleMet));
-            this.loader.LoadRes(this.atlas_map_file, new ResLoadCallback(this.OnLoadAtlasMap));
+            this.LoadIdxFile(this.bundle_map_file, new ResLoadCallback(this.OnLoadBundleMap));
+            this.LoadIdxFile(this.asset_map_file, new ResLoadCallback(this.OnLoadAssetMap));
+            this.LoadIdxFile(this.bundle_met_file, new ResLoadCallback(this.OnLoadBundleMet));
+            this.LoadIdxFile(this.atlas_map_file, new ResLoadCallback(this.OnLoadAtlasMap));
         }
 
         /// <summary>
@@ -228,13 +228,14 @@ namespace Nova.Resource
                     }
                     else
                     {
-                        this.loader.LoadRes(this.bundle_map_file, new ResLoadCallback(this.OnLoadBundleMap));
-                        this.loader.LoadRes(this.asset_map_file, new ResLoadCallback(this.OnLoadAssetMap));
-                        this.loader.LoadRes(this.bundle_met_file, new ResLoadCallback(this.OnLoadBundleMet));
-                        this.loader.LoadRes(this.atlas_map_file, new ResLoadCallback(this.OnLoadAtlasMap));
                         // State 2 waits for the four parse callbacks. A failing callback sets a
-                        // negative Status instead, so this state can also end in an error.
+                        // negative Status instead, so this state can also end in an error. It is
+                        // set first, since the loader answers cache and local files at once.
                         this.Status = 2;
+                        this.LoadIdxFile(this.bundle_map_file, new ResLoadCallback(this.OnLoadBundleMap));
+                        this.LoadIdxFile(this.asset_map_file, new ResLoadCallback(this.OnLoadAssetMap));
+                        this.LoadIdxFile(this.bundle_met_file, new ResLoadCallback(this.OnLoadBundleMet));
+                        this.LoadIdxFile(this.atlas_map_file, new ResLoadCallback(this.OnLoadAtlasMap));
                     }
                 }
                 else if (this.loader.IsError)
@@ -608,6 +609,17 @@ namespace Nova.Resource
             }
             // Dropping the entry lets the next request for this bundle start a fresh load.
             this.asyncSceneMap.Remove(name);
+        }
+
+        /// <summary>
+        /// Requests one index file. An empty path means the file is not used, so it is skipped.
+        /// </summary>
+        private void LoadIdxFile(string file, ResLoadCallback callback)
+        {
+            if (!string.IsNullOrEmpty(file))
+            {
+                this.loader.LoadRes(file, callback);
+            }
         }
 
         /// <summary>

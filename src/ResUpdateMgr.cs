@@ -94,7 +94,7 @@ namespace Nova.Resource
         {
             get
             {
-                return Path.GetFileName(downloadFiles[currentDownloadIndex]);
+                return Path.GetFileName(downloadFiles[0]);
             }
         }
 
@@ -159,6 +159,10 @@ namespace Nova.Resource
             if (dicResMap == null)
                 return false;
 
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, string> kv in dicResMap)
+                lines.Add(kv.Value + ",,," + kv.Key);
+            File.WriteAllLines(filepath, lines);
             return true;
         }
 /// <summary>
@@ -197,6 +201,9 @@ public void StartUpdate()
     totalDownloadCount = downloadFiles.Count;
     completedDownloadCount = 0;
     currentDownloadIndex = 0;
+    rate = 0;
+    isDownloadFinish = false;
+    isUpdating = true;
     if (HasDownloadNext())
         StartDownloadNext();
 }
@@ -218,7 +225,10 @@ public bool IsNeedUpdate()
 
 public void ClearUpdate()
 {
-
+    downloadFiles.Clear();
+    totalDownloadCount = 0;
+    completedDownloadCount = 0;
+    currentDownloadIndex = 0;
 }
 
 /// <summary>
@@ -241,7 +251,7 @@ private void StartDownloadNext()
     string uri = downloadFiles[0];
     string filename = Path.GetFileName(uri);
     Uri tempUri = new Uri(uri);
-    string url = tempUri.Scheme + "://" + tempUri.Host + tempUri.AbsolutePath.Substring(0, tempUri.AbsolutePath.LastIndexOf("/"));
+    string url = tempUri.Scheme + "://" + tempUri.Authority + tempUri.AbsolutePath.Substring(0, tempUri.AbsolutePath.LastIndexOf("/"));
     _downloader.Download(filename, url, OnDownloadFinish, OnProgress);
 }
 
@@ -254,6 +264,7 @@ private void RemoveDownloadedUri()
 private void CompleteDownloadUri(string name)
 {
     ++completedDownloadCount;
+    rate = (double)completedDownloadCount / totalDownloadCount;
     if (completedDownloadHandler != null)
         completedDownloadHandler(name);
 }
@@ -282,8 +293,13 @@ public float GetProgress()
                 RemoveDownloadedUri();
                 if (HasDownloadNext())
                     StartDownloadNext();
-                else if (completedUpdaeHandler != null)
-                    completedUpdaeHandler();
+                else
+                {
+                    isUpdating = false;
+                    isDownloadFinish = true;
+                    if (completedUpdaeHandler != null)
+                        completedUpdaeHandler();
+                }
             }
             else if (st.status == -2)
             {

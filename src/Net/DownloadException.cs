@@ -1,0 +1,11 @@
+using System;
+
+namespace Nova.Net
+{
+    public class DownloadException : Exception
+    {
+        public DownloadException(string message, Exception inner) : base(message, inner)
+        {
+        }
+    }
+}

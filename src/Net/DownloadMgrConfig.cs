@@ -1,0 +1,7 @@
+namespace Nova.Net
+{
+    public class DownloadMgrConfig
+    {
+        public string server_url = "";
+    }
+}

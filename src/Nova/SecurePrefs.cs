@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace Nova
+{
+    public class SecurePrefs
+    {
+        public static int GetInt(string key, int defaultValue)
+        {
+            return PlayerPrefs.GetInt(key, defaultValue);
+        }
+
+        public static void SetInt(string key, int value)
+        {
+            PlayerPrefs.SetInt(key, value);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Nova
+{
+    public class Util
+    {
+        public static bool isMobilePlatform()
+        {
+            return Application.isMobilePlatform;
+        }
+    }
+}

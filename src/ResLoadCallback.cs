@@ -1,0 +1,4 @@
+namespace Nova.Resource
+{
+    public delegate void ResLoadCallback(string name, ResLoadStatus st);
+}

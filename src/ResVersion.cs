@@ -1,0 +1,6 @@
+namespace Nova.Resource
+{
+    public class ResVersion
+    {
+    }
+}
