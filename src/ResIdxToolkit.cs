@@ -127,7 +127,10 @@ namespace Nova.Resource
                     Debug.Log("ERROR:old file = " + localConfigIndex);
                     Debug.Log("ERROR:new file = " + serverConfigIndex);
                 }
-                File.Delete(serverConfigIndex);
+                else
+                {
+                    File.Delete(serverConfigIndex);
+                }
             }
 
             string localAssetMap = cachePath + "/" + assetMapFile;
@@ -140,7 +143,10 @@ namespace Nova.Resource
                     Debug.Log("ERROR:old file = " + localAssetMap);
                     Debug.Log("ERROR:new file = " + serverAssetMap);
                 }
-                File.Delete(serverAssetMap);
+                else
+                {
+                    File.Delete(serverAssetMap);
+                }
             }
 
             string localBundleMap = cachePath + "/" + bundleMapFile;
@@ -153,7 +159,10 @@ namespace Nova.Resource
                     Debug.Log("ERROR:old file = " + localBundleMap);
                     Debug.Log("ERROR:new file = " + serverBundleMap);
                 }
-                File.Delete(serverBundleMap);
+                else
+                {
+                    File.Delete(serverBundleMap);
+                }
             }
 
             string localBundleMet = cachePath + "/" + bundleMetFile;
@@ -166,7 +175,10 @@ namespace Nova.Resource
                     Debug.Log("ERROR:old file = " + localBundleMet);
                     Debug.Log("ERROR:new file = " + serverBundleMet);
                 }
-                File.Delete(serverBundleMet);
+                else
+                {
+                    File.Delete(serverBundleMet);
+                }
             }
 
             string localBundleAnim = cachePath + "/" + bundleAnimFile;
@@ -179,7 +191,10 @@ namespace Nova.Resource
                     Debug.Log("ERROR:old file = " + localBundleAnim);
                     Debug.Log("ERROR:new file = " + serverBundleAnim);
                 }
-                File.Delete(serverBundleAnim);
+                else
+                {
+                    File.Delete(serverBundleAnim);
+                }
             }
             foreach (string f in Directory.GetFiles(uncompressPath))
             {

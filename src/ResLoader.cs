@@ -328,6 +328,11 @@ namespace Nova.Resource
             {
                 foreach (FileStatus fst in fsDic.Values)// file status
                 {
+                    // A mobile launch takes every listed entry as cached, so there only cached ones are listed.
+                    if (fst.storage != "cache" && Util.isMobilePlatform())
+                    {
+                        continue;
+                    }
                     lines.Add(fst.name + "," + fst.checksum + "," + fst.compressed.ToString().ToLower());
                 }
             }
@@ -407,7 +412,9 @@ namespace Nova.Resource
                 rst.status = ResLoadStatus.ST_DOWNLOAD_ERROR;
                 lock (loadSyncRoot)
                 {
-                    ((ResLoadCallback)loadingDic[name])(name, rst);
+                    ResLoadCallback callback = (ResLoadCallback)loadingDic[name];
+                    loadingDic.Remove(name);
+                    callback(name, rst);
                 }
                 return;
             }
@@ -417,17 +424,17 @@ namespace Nova.Resource
                 rst.status = ResLoadStatus.ST_DOWNLOAD_ERROR;
                 lock (loadSyncRoot)
                 {
-                    ((ResLoadCallback)loadingDic[name])(name, rst);
+                    ResLoadCallback callback = (ResLoadCallback)loadingDic[name];
+                    loadingDic.Remove(name);
+                    callback(name, rst);
                 }
                 return;
             }
             string dstPath = Path.Combine(cacheFolder, name);
             if (st.status == DownloadStatus.ST_FINISHED)
             {
-                if (!fsDic[name].compressed)
-                {
-                    File.WriteAllBytes(dstPath, st.result);
-                }
+                Directory.CreateDirectory(Path.GetDirectoryName(dstPath));
+                File.WriteAllBytes(dstPath, st.result);
                 lock (fsSyncRoot)
                 {
                     fsDic[name].storage = "cache";
@@ -439,7 +446,9 @@ namespace Nova.Resource
                 rst.res_path = dstPath;
                 lock (loadSyncRoot)
                 {
-                    ((ResLoadCallback)loadingDic[name])(name, rst);
+                    ResLoadCallback callback = (ResLoadCallback)loadingDic[name];
+                    loadingDic.Remove(name);
+                    callback(name, rst);
                 }
             }
         }
@@ -456,13 +465,18 @@ namespace Nova.Resource
                 st.status = ResLoadStatus.ST_RES_NOT_EXIST;
                 lock (loadSyncRoot)
                 {
-                    ((ResLoadCallback)loadingDic[name])(name, st);
+                    ResLoadCallback callback = (ResLoadCallback)loadingDic[name];
+                    loadingDic.Remove(name);
+                    callback(name, st);
                 }
                 return;
             }
 
             if (fsDic[name].compressed == false)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(dstPath));
                 File.Copy(srcPath, dstPath, true);
+            }
 
             lock (fsSyncRoot)
             {
@@ -473,7 +487,9 @@ namespace Nova.Resource
             rst.res_path = dstPath;
             lock (loadSyncRoot)
             {
-                ((ResLoadCallback)loadingDic[name])(name, rst);
+                ResLoadCallback callback = (ResLoadCallback)loadingDic[name];
+                loadingDic.Remove(name);
+                callback(name, rst);
             }
         }
 
@@ -487,7 +503,9 @@ namespace Nova.Resource
                 }
                 else
                 {
+                    // A load of this name is running already, and it calls func too when it ends.
                     loadingDic[name] = (ResLoadCallback)loadingDic[name] + func;
+                    return;
                 }
             }
 

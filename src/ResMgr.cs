@@ -167,6 +167,7 @@ namespace Nova.Resource
         public void Shutdown()
         {
             this.asyncAssetMap.Clear();
+            this.asyncSceneMap.Clear();
             this.idxMap.Clear();
             this.atlasMap.Clear();
             this.depMap.Clear();
@@ -251,6 +252,7 @@ namespace Nova.Resource
             this.GC_Res();
             try
             {
+                this.sw.Reset();
                 this.sw.Start();
                 this.loader.Update();
                 this.sw.Stop();

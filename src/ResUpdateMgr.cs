@@ -284,10 +284,11 @@ public float GetProgress()
             if (st.status == 0)
             {
                 string filename = Path.GetFileName(name);
-                Stream stream = new FileStream(Path.Combine(cacheFolder, filename), FileMode.Create, FileAccess.Write);
-                stream.Write(st.result, 0, st.result.Length);
-                stream.Flush();
-                stream.Close();
+                using (Stream stream = new FileStream(Path.Combine(cacheFolder, filename), FileMode.Create, FileAccess.Write))
+                {
+                    stream.Write(st.result, 0, st.result.Length);
+                    stream.Flush();
+                }
                 CompleteDownloadUri(filename);
                 // Must come before StartDownloadNext, which always takes the uri at index 0.
                 RemoveDownloadedUri();

@@ -46,6 +46,9 @@ namespace Nova.Resource.Tests
         {
             using (TestGame game = new TestGame())
             {
+                File.AppendAllText(Path.Combine(game.Served, "index.txt"), "extra/patch.txt,1,true\ngone.txt,1,false\n");
+                Directory.CreateDirectory(Path.Combine(game.Served, "extra"));
+                TestGame.Write(game.Served, "extra/patch.txt", "patch\n");
                 ResMgr mgr = game.Start();
                 game.Frames(() => mgr.Loader.Downloader.GetProgress("index.txt") == 1f);
                 mgr.Update();
@@ -56,6 +59,22 @@ namespace Nova.Resource.Tests
                 Assert.Equal("fresh\n", File.ReadAllText(Path.Combine(game.Cache, "news.txt")));
                 Assert.Contains("news.txt,2,false", File.ReadAllText(Path.Combine(game.Cache, "index.txt")));
                 Assert.True(mgr.Loader.IsResCached("news.txt"));
+
+                result = null;
+                mgr.Loader.LoadRes("extra/patch.txt", (name, st) => result = st);
+                Assert.True(game.Frames(() => result != null));
+                Assert.Equal("patch\n", File.ReadAllText(result.res_path));
+
+                int firstCalls = 0;
+                result = null;
+                mgr.Loader.LoadRes("gone.txt", (name, st) => firstCalls++);
+                mgr.Loader.LoadRes("gone.txt", (name, st) => result = st);
+                Assert.True(game.Frames(() => result != null));
+                result = null;
+                mgr.Loader.LoadRes("gone.txt", (name, st) => result = st);
+                Assert.True(game.Frames(() => result != null));
+                Assert.Equal(ResLoadStatus.ST_DOWNLOAD_ERROR, result.status);
+                Assert.Equal(1, firstCalls);
             }
         }
 
@@ -82,9 +101,12 @@ namespace Nova.Resource.Tests
                 Directory.CreateDirectory(game.Cache);
                 TestGame.Write(game.Cache, "index.txt", "scene.bundle,1,false\n");
                 TestGame.Write(game.Cache, "scene.bundle", "cached\n");
+                File.AppendAllText(Path.Combine(game.Local, "base/bundles/index.txt"), "sub/deep.txt,1,false\n");
+                Directory.CreateDirectory(Path.Combine(game.Local, "sub"));
+                TestGame.Write(game.Local, "sub/deep.txt", "deep\n");
                 ResLoader loader = game.Start().Loader;
                 Dictionary<string, ResLoadStatus> results = new Dictionary<string, ResLoadStatus>();
-                foreach (string name in new[] { "scene.bundle", "hero.bundle", "nothing", "" })
+                foreach (string name in new[] { "scene.bundle", "hero.bundle", "sub/deep.txt", "nothing", "" })
                 {
                     loader.LoadRes(name, (n, st) => results[name] = st);
                 }
@@ -92,6 +114,7 @@ namespace Nova.Resource.Tests
                 Assert.Equal("cached\n", File.ReadAllText(results["scene.bundle"].res_path));
                 Assert.Equal(ResLoadStatus.ST_OK, results["hero.bundle"].status);
                 Assert.Equal("hero\n", File.ReadAllText(Path.Combine(game.Cache, "hero.bundle")));
+                Assert.Equal("deep\n", File.ReadAllText(results["sub/deep.txt"].res_path));
                 Assert.Equal(ResLoadStatus.ST_UNKNOWN_RES, results["nothing"].status);
                 Assert.Equal(ResLoadStatus.ST_ILLEAGAL_NAME, results[""].status);
                 Assert.True(loader.IsResCached("hero.bundle"));
@@ -231,6 +254,18 @@ namespace Nova.Resource.Tests
             {
                 game.Start().Shutdown();
                 Assert.Contains("hero.bundle,1,false", File.ReadAllLines(Path.Combine(game.Cache, "index.txt")));
+                Application.isMobilePlatform = true;
+                try
+                {
+                    game.Mgr.Loader.Shutdown();
+                }
+                finally
+                {
+                    Application.isMobilePlatform = false;
+                }
+                string[] lines = File.ReadAllLines(Path.Combine(game.Cache, "index.txt"));
+                Assert.Contains("asset_map.txt,1,false", lines);
+                Assert.DoesNotContain("hero.bundle,1,false", lines);
             }
         }
     }

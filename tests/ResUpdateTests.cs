@@ -108,12 +108,14 @@ namespace Nova.Resource.Tests
                 TestGame.Write(cache, "bundle_map.txt", "hero.bundle:common.bundle\n");
                 TestGame.Write(unpacked, "index.txt", "hero.bundle,2,false\n");
                 TestGame.Write(unpacked, "bundle_map.txt", "ui.bundle:common.bundle\n");
+                TestGame.Write(unpacked, "asset_map.txt", "hero:hero.bundle\n");
                 TestGame.Write(unpacked, "hero.bundle", "hero\nvillain\n");
                 ResIdxToolkit.ResIdxFilesMergeAndUpdate(cache, unpacked, "index.txt", "asset_map.txt", "bundle_map.txt", "bundle_met.txt", "bundle_anim.txt");
                 Assert.Empty(Directory.GetFiles(unpacked));
                 Assert.Equal(new[] { "hero.bundle,2,false" }, File.ReadAllLines(Path.Combine(cache, "index.txt")));
                 Assert.Equal(new[] { "hero.bundle:common.bundle", "ui.bundle:common.bundle" }, File.ReadAllLines(Path.Combine(cache, "bundle_map.txt")));
                 Assert.Equal("hero\nvillain\n", File.ReadAllText(Path.Combine(cache, "hero.bundle")));
+                Assert.Equal("hero:hero.bundle\n", File.ReadAllText(Path.Combine(cache, "asset_map.txt")));
 
                 ResIdxToolkit.SetConfigIndexLineWithFile(Path.Combine(cache, "index.txt"), Path.Combine(game.Local, "ui.bundle"));
                 Assert.Equal("ui.bundle,ac36860c83202916bd9e8676118efcca,false", File.ReadAllLines(Path.Combine(cache, "index.txt"))[1]);
