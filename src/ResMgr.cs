@@ -112,9 +112,9 @@ namespace Nova.Resource
         /// The public request methods below return without doing anything, and never call the
         /// listener, unless this is true.
         /// </summary>
-        public bool IsReady => this.Status == 0;
+        public bool IsReady => this.Status == ResMgrStatus.ST_READY;
 
-        public bool IsError => this.Status < 0;
+        public bool IsError => this.Status < ResMgrStatus.ST_READY;
 
         private System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
 
@@ -153,7 +153,7 @@ namespace Nova.Resource
                 this.bundle_met_file = conf.bundle_met_file;
                 // The atlas map path comes from the config field named atlas_met_file.
                 this.atlas_map_file = conf.atlas_met_file;
-                this.Status = 1;
+                this.Status = ResMgrStatus.ST_WAITING;
                 this.loader.Start(conf.loaderConf);
                 this.idxMap.Start();
                 this.atlasMap.Start();
@@ -199,7 +199,7 @@ namespace Nova.Resource
         /// </summary>
         public void Update()
         {
-            if (this.Status == 1)
+            if (this.Status == ResMgrStatus.ST_WAITING)
             {
                 if (this.loader.IsReady)
                 {
@@ -223,16 +223,16 @@ namespace Nova.Resource
                     }
                     // With every path empty there is nothing to fetch, and the manager becomes
                     // ready at once.
-                    if ((((this.asset_map_loaded && this.bundle_map_loaded) && this.bundle_met_loaded) && this.atlas_map_loaded))
+                    if (this.asset_map_loaded && this.bundle_map_loaded && this.bundle_met_loaded && this.atlas_map_loaded)
                     {
-                        this.Status = 0;
+                        this.Status = ResMgrStatus.ST_READY;
                     }
                     else
                     {
                         // State 2 waits for the four parse callbacks. A failing callback sets a
                         // negative Status instead, so this state can also end in an error. It is
                         // set first, since the loader answers cache and local files at once.
-                        this.Status = 2;
+                        this.Status = ResMgrStatus.ST_DOWNLOADING_MAP;
                         this.LoadIdxFile(this.bundle_map_file, new ResLoadCallback(this.OnLoadBundleMap));
                         this.LoadIdxFile(this.asset_map_file, new ResLoadCallback(this.OnLoadAssetMap));
                         this.LoadIdxFile(this.bundle_met_file, new ResLoadCallback(this.OnLoadBundleMet));
@@ -241,12 +241,12 @@ namespace Nova.Resource
                 }
                 else if (this.loader.IsError)
                 {
-                    this.Status = -3;
+                    this.Status = ResMgrStatus.ST_RES_LOADER_ERROR;
                 }
             }
-            else if (this.Status == 2 && this.asset_map_loaded && this.bundle_map_loaded && this.bundle_met_loaded && this.atlas_map_loaded)
+            else if (this.Status == ResMgrStatus.ST_DOWNLOADING_MAP && this.asset_map_loaded && this.bundle_map_loaded && this.bundle_met_loaded && this.atlas_map_loaded)
             {
-                this.Status = 0;
+                this.Status = ResMgrStatus.ST_READY;
             }
             // GC_Res only advances its timer.
             this.GC_Res();
@@ -643,7 +643,7 @@ namespace Nova.Resource
         /// </summary>
         private void OnLoadBundleMap(string name, ResLoadStatus st)
         {
-            if (st.status == 0)
+            if (st.status == ResLoadStatus.ST_OK)
             {
                 var text = System.IO.File.ReadAllText(st.res_path);
                 this.depMap.Parse(text);
@@ -651,13 +651,13 @@ namespace Nova.Resource
             }
             else
             {
-                this.Status = -1;
+                this.Status = ResMgrStatus.ST_LOAD_BUNDLE_MAP_ERROR;
             }
         }
 
         private void OnLoadAssetMap(string name, ResLoadStatus st)
         {
-            if (st.status == 0)
+            if (st.status == ResLoadStatus.ST_OK)
             {
                 var text = System.IO.File.ReadAllText(st.res_path);
                 this.idxMap.Parse(text);
@@ -665,13 +665,13 @@ namespace Nova.Resource
             }
             else
             {
-                this.Status = -2;
+                this.Status = ResMgrStatus.ST_LOAD_ASSET_MAP_ERROR;
             }
         }
 
         private void OnLoadAtlasMap(string name, ResLoadStatus st)
         {
-            if (st.status == 0)
+            if (st.status == ResLoadStatus.ST_OK)
             {
                 var text = System.IO.File.ReadAllText(st.res_path);
                 this.atlasMap.Parse(text);
@@ -679,13 +679,13 @@ namespace Nova.Resource
             }
             else
             {
-                this.Status = -4;
+                this.Status = ResMgrStatus.ST_LOAD_ATLAS_MAP_ERROR;
             }
         }
 
         private void OnLoadBundleMet(string name, ResLoadStatus st)
         {
-            if (st.status == 0)
+            if (st.status == ResLoadStatus.ST_OK)
             {
                 var text = System.IO.File.ReadAllText(st.res_path);
                 this.metMap.Parse(text);
@@ -732,7 +732,7 @@ namespace Nova.Resource
                         for (int j = 0; j < l.Count; j++)
                         {
                             AssetLoadListener listener = l[j];
-                            if (errno == 0 && this.loader.LoadStatus == 0)
+                            if (errno == 0 && this.loader.LoadStatus == ResLoaderStatus.ST_READY)
                             {
                                 this.assetMgr.LoadAssetAsync(key, listener, true);
                             }

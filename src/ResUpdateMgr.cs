@@ -281,7 +281,7 @@ public float GetProgress()
         /// </summary>
         private void OnDownloadFinish(string name, DownloadStatus st)
         {
-            if (st.status == 0)
+            if (st.status == DownloadStatus.ST_FINISHED)
             {
                 string filename = Path.GetFileName(name);
                 using (Stream stream = new FileStream(Path.Combine(cacheFolder, filename), FileMode.Create, FileAccess.Write))
@@ -302,7 +302,7 @@ public float GetProgress()
                         completedUpdaeHandler();
                 }
             }
-            else if (st.status == -2)
+            else if (st.status == DownloadStatus.ST_FAILED)
             {
                 if (errorDownloadHandler != null)
                 {
