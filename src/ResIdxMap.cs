@@ -81,20 +81,20 @@ namespace Nova.Resource
             {
                 return;
             }
-            string[] ss = data.Split(new char[] { '\n' });
-            if (ss == null || ss.Length == 0)
+            string[] lines = data.Split(new char[] { '\n' });
+            if (lines == null || lines.Length == 0)
             {
                 return;
             }
-            foreach (string line in ss)
+            foreach (string line in lines)
             {
-                string[] sk = line.Split(new char[] { ':' });
-                if (sk == null || sk.Length != 2)
+                string[] fields = line.Split(new char[] { ':' });
+                if (fields == null || fields.Length != 2)
                 {
                     continue;
                 }
-                string res = sk[0].Trim();
-                string bundle = sk[1].Trim();
+                string res = fields[0].Trim();
+                string bundle = fields[1].Trim();
                 if (string.IsNullOrEmpty(res) || string.IsNullOrEmpty(bundle))
                 {
                     continue;

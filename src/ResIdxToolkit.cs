@@ -40,20 +40,20 @@ namespace Nova.Resource
             {
                 return false;
             }
-            ResAssetMapFile local_file1 = new ResAssetMapFile();
-            if (!local_file1.Load(filePath1))
+            ResAssetMapFile local_file = new ResAssetMapFile();
+            if (!local_file.Load(filePath1))
             {
                 Debug.Log("ERROR:MergeAssetMapFile, load asset map file error! file path = " + filePath1);
                 return false;
             }
-            ResAssetMapFile server_file1 = new ResAssetMapFile();
-            if (!server_file1.Load(filePath2))
+            ResAssetMapFile server_file = new ResAssetMapFile();
+            if (!server_file.Load(filePath2))
             {
                 Debug.Log("ERROR:MergeAssetMapFile, load asset map file error! file path = " + filePath2);
                 return false;
             }
-            local_file1.MergeWith(server_file1, true);
-            if (!local_file1.Save(filePath1))
+            local_file.MergeWith(server_file, true);
+            if (!local_file.Save(filePath1))
             {
                 Debug.Log("ERROR:MergeAssetMapFile, save asset map file error! file path = " + filePath1);
                 return false;

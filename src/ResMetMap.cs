@@ -35,13 +35,13 @@ namespace Nova.Resource
             {
                 return null;
             }
-            foreach (string dep in metMap.Keys)
+            foreach (string bundle in metMap.Keys)
             {
-                foreach (string info in metMap[dep])
+                foreach (string dep in metMap[bundle])
                 {
-                    if (info == name)
+                    if (dep == name)
                     {
-                        return dep;
+                        return bundle;
                     }
                 }
             }
@@ -63,21 +63,21 @@ namespace Nova.Resource
             {
                 return;
             }
-            string[] ss = data.Split(new char[] { '\n' });
-            if (ss == null || ss.Length == 0)
+            string[] lines = data.Split(new char[] { '\n' });
+            if (lines == null || lines.Length == 0)
             {
                 return;
             }
-            foreach (string line in ss)
+            foreach (string line in lines)
             {
-                string[] sk = line.Split(new char[] { ':' });
-                if (sk == null || sk.Length != 2)
+                string[] fields = line.Split(new char[] { ':' });
+                if (fields == null || fields.Length != 2)
                 {
                     continue;
                 }
-                string bundle = sk[0].Trim();
-                string dep = sk[1].Trim();
-                if (string.IsNullOrEmpty(bundle) || string.IsNullOrEmpty(dep))
+                string bundle = fields[0].Trim();
+                string deps = fields[1].Trim();
+                if (string.IsNullOrEmpty(bundle) || string.IsNullOrEmpty(deps))
                 {
                     continue;
                 }
@@ -86,22 +86,22 @@ namespace Nova.Resource
                     Debug.LogWarning("duplicate bundle dep: " + bundle);
                     continue;
                 }
-                string[] ab = dep.Split(new char[] { '|' });
-                if (ab == null || ab.Length == 0)
+                string[] depNames = deps.Split(new char[] { '|' });
+                if (depNames == null || depNames.Length == 0)
                 {
                     continue;
                 }
-                List<string> rr = new List<string>();
-                foreach (string ss2 in ab)
+                List<string> depList = new List<string>();
+                foreach (string depName in depNames)
                 {
-                    if (string.IsNullOrEmpty(ss2))
+                    if (string.IsNullOrEmpty(depName))
                     {
                         continue;
                     }
-                    rr.Add(ss2.Trim());
+                    depList.Add(depName.Trim());
                 }
 
-                metMap.Add(bundle, rr.ToArray());
+                metMap.Add(bundle, depList.ToArray());
             }
         }
     }

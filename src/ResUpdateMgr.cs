@@ -34,7 +34,7 @@ namespace Nova.Resource
 
         public delegate void ProgressHandler(string filename, float progress);
 
-        private CompletedUpdateHandler completedUpdaeHandler;
+        private CompletedUpdateHandler completedUpdateHandler;
         private CompletedDownloadHandler completedDownloadHandler;
         private ErrorDownloadHandler errorDownloadHandler;
         private ProgressHandler progressHandler;
@@ -106,7 +106,7 @@ namespace Nova.Resource
 
         public void SetCompleteUpdateHandler(CompletedUpdateHandler handler)
         {
-            completedUpdaeHandler = handler;
+            completedUpdateHandler = handler;
         }
 
         public void SetCompleteDownloadHandler(CompletedDownloadHandler handler)
@@ -298,8 +298,8 @@ public float GetProgress()
                 {
                     isUpdating = false;
                     isDownloadFinish = true;
-                    if (completedUpdaeHandler != null)
-                        completedUpdaeHandler();
+                    if (completedUpdateHandler != null)
+                        completedUpdateHandler();
                 }
             }
             else if (st.status == DownloadStatus.ST_FAILED)
