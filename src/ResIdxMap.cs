@@ -54,7 +54,7 @@ namespace Nova.Resource
 
         public bool IsUnloadOnSwitchScene(string name)
         {
-            return name.Substring(name.Length - 1, 1) == "1" ? true : false;
+            return name.Substring(name.Length - 1, 1) == "1";
         }
 
         public bool HasRes(string name)

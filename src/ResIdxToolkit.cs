@@ -210,10 +210,10 @@ namespace Nova.Resource
         {
             if (!File.Exists(filePath))
             {
-                string directory = System.IO.Path.GetDirectoryName(filePath);
-                if (!System.IO.Directory.Exists(directory))
+                string directory = Path.GetDirectoryName(filePath);
+                if (!Directory.Exists(directory))
                 {
-                    System.IO.Directory.CreateDirectory(directory);
+                    Directory.CreateDirectory(directory);
                 }
                 StreamWriter fs = new StreamWriter(filePath);
                 if (fs == null)

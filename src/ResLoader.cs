@@ -181,7 +181,7 @@ namespace Nova.Resource
                 return "";
             }
             string path = "";
-            if (fsDic[bdName].compressed == true)
+            if (fsDic[bdName].compressed)
             {
                 path = Path.Combine(LocalResUrl, bdName);
             }
@@ -283,7 +283,7 @@ namespace Nova.Resource
                         FileStatus fst = new FileStatus();
                         fst.name = retKV[0].Trim();
                         fst.checksum = retKV[1].Trim();
-                        fst.compressed = (retKV[2].Trim() == "true") ? true : false;
+                        fst.compressed = retKV[2].Trim() == "true";
 
                         if (!Util.isMobilePlatform())
                         {
@@ -472,7 +472,7 @@ namespace Nova.Resource
                 return;
             }
 
-            if (fsDic[name].compressed == false)
+            if (!fsDic[name].compressed)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(dstPath));
                 File.Copy(srcPath, dstPath, true);

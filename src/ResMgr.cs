@@ -1,8 +1,6 @@
 using Nova;
-using Nova.Resource;
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -484,7 +482,6 @@ namespace Nova.Resource
                 {
                     image.enabled = isEnable;
                     image.sprite = spriteAsset as Sprite;
-                    return;
                 }), isSynLoad);
             }
         }

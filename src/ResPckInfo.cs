@@ -32,7 +32,7 @@ namespace Nova.Resource
                 while ((line = reader.ReadLine()) != null)
                 {
                     string[] des = line.Trim().Split(',');
-                    if (des.Length == 0 || des.Length < 3)
+                    if (des.Length < 3)
                         continue;
                     string name = des[0].Trim();
                     _bundles.Add(name);

@@ -141,7 +141,7 @@ namespace Nova.Resource
                 while ((line = reader.ReadLine()) != null)
                 {
                     string[] des = line.Trim().Split(',');
-                    if (des.Length == 0 || des.Length < 4)
+                    if (des.Length < 4)
                         continue;
                     string url = des[0].Trim();
                     string filename = des[3].Trim();
